@@ -19,4 +19,22 @@ namespace FPSAnalyzerTask
         BatteryAC,
         BatteryUnknown
     };
+
+    /// <summary>
+    /// FPS_MODE of an FPS row (OS:GFX:TRACE:FPS_SWITCH::PID)
+    /// </summary>
+    public enum FPSModeStruct
+    {
+        FPSNoSwitch = 0,
+        FPSSwitch = 1
+    };
+
+    /// <summary>
+    /// Gaming session states
+    /// </summary>
+    public enum FPSSessionsEnum
+    {
+        FPSSessionNotStarted = 0,
+        FPSSessionStarted = 1
+    };
 }
