@@ -79,8 +79,9 @@ namespace Intel.SUR.Common
                 double rank = p / 100 * (values.Length - 1);
                 int low = (int)Math.Floor(rank);
                 int high = (int)Math.Ceiling(rank);
-                result.Columns.Add(p.ToString() + "_PERCENTILE", typeof(double));
-                stats[p.ToString() + "_PERCENTILE"] = values[low] + (rank - low) * (values[high] - values[low]);
+                string column = p.ToString() + "_PERCENTILE";
+                result.Columns.Add(column, typeof(double));
+                stats[column] = values[low] + (rank - low) * (values[high] - values[low]);
             }
             result.Rows.Add(stats);
             return result;
