@@ -71,9 +71,10 @@ namespace Intel.SUR.Common
             }
         }
 
-        public void GetV8RowHeader(string systemGuid, out string header, char separator)
+        // The header comes in as the scenario name (or null) and goes out as the system GUID, then that name, each followed by the separator.
+        public void GetV8RowHeader(string systemGuid, ref string header, char separator)
         {
-            header = systemGuid + separator;
+            header = systemGuid + separator + (header == null ? "" : header + separator);
         }
 
         // Writes <DirectoryPath>/<FilenamePrefix>.txt: one line per row, the prefix then the fields joined by '\u0001'.

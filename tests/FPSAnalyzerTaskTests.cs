@@ -74,10 +74,10 @@ namespace FPSAnalyzerTask.Tests
 
             string[] fps = Lines("V8_3_FPS");
             Assert.Equal(2, fps.Length);
-            Assert.Equal(@"GUID|2026-01-05 10:00:10|100|4242|game.exe|1920|1080|\\.\DISPLAY1|60|2560|1440|0|1|2|16.7|8.3|33.3", Fields(fps[0], 17));
-            Assert.Equal(@"GUID|2026-01-05 10:01:50|60|4242|game.exe|1920|1080|\\.\DISPLAY1|60|2560|1440|0|1|2|16.1|9.5|30.2", Fields(fps[1], 17));
-            Assert.Equal(new[] { "GUID|2026-01-05 10:00:10|2|77|Intel(R) Arc(TM) Graphics|0|2|0|1", "GUID|2026-01-05 10:01:50|2|77|Intel(R) Arc(TM) Graphics|0|2|0|1" },
-                Array.ConvertAll(Lines("V8_1_FPS_ADAPTER_INFO"), line => Fields(line, 9)));
+            Assert.Equal(@"GUID|V8_3_FPS|2026-01-05 10:00:10|100|4242|game.exe|1920|1080|\\.\DISPLAY1|60|2560|1440|0|1|2|16.7|8.3|33.3", Fields(fps[0], 18));
+            Assert.Equal(@"GUID|V8_3_FPS|2026-01-05 10:01:50|60|4242|game.exe|1920|1080|\\.\DISPLAY1|60|2560|1440|0|1|2|16.1|9.5|30.2", Fields(fps[1], 18));
+            Assert.Equal(new[] { "GUID|V8_1_FPS_ADAPTER_INFO|2026-01-05 10:00:10|2|77|Intel(R) Arc(TM) Graphics|0|2|0|1", "GUID|V8_1_FPS_ADAPTER_INFO|2026-01-05 10:01:50|2|77|Intel(R) Arc(TM) Graphics|0|2|0|1" },
+                Array.ConvertAll(Lines("V8_1_FPS_ADAPTER_INFO"), line => Fields(line, 10)));
         }
 
         [Fact]
@@ -90,7 +90,7 @@ namespace FPSAnalyzerTask.Tests
                 Array.ConvertAll(Lines("V8_3_FPS"), line =>
                 {
                     string[] field = line.Split('\u0001');
-                    return string.Join("|", field[1], field[2], field[12], field[13]); // ts, duration, AC_DC, SessionId
+                    return string.Join("|", field[2], field[3], field[13], field[14]); // ts, duration, AC_DC, SessionId
                 }));
         }
 
@@ -102,8 +102,8 @@ namespace FPSAnalyzerTask.Tests
             Execute(db, db);
 
             string[] fps = Lines("V8_3_FPS");
-            Assert.Equal("0", fps[0].Split('\u0001')[11]);
-            Assert.Equal(((int)FPSSwitchModes.LowToHighFPSSwitch).ToString(), fps[1].Split('\u0001')[11]);
+            Assert.Equal("0", fps[0].Split('\u0001')[12]);
+            Assert.Equal(((int)FPSSwitchModes.LowToHighFPSSwitch).ToString(), fps[1].Split('\u0001')[12]);
         }
 
         [Theory]

@@ -50,7 +50,7 @@ namespace FPSAnalyzerTask
                 }
 
                 string header = null;
-                hwdbengine.GetV8RowHeader(options.SystemGuid, out header, '\u0001');
+                hwdbengine.GetV8RowHeader(options.SystemGuid, ref header, '\u0001');
 
                 LogQueryResultsConfig config = new LogQueryResultsConfig();
                 config.Prefix = header;

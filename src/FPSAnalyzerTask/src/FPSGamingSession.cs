@@ -60,8 +60,8 @@ namespace FPSAnalyzerTask
                     // Build the platform and scenario header for V8.3_FPS and V8.1_FPS_ADAPTER_INFO collector logs
                     string fpsScenarioHeader = "V8_3_FPS";
                     string fpsAdapterScenarioHeader = "V8_1_FPS_ADAPTER_INFO";
-                    dbQueryObj.GetV8RowHeader(options.SystemGuid, out fpsScenarioHeader, '\u0001');
-                    dbQueryObj.GetV8RowHeader(options.SystemGuid, out fpsAdapterScenarioHeader, '\u0001');
+                    dbQueryObj.GetV8RowHeader(options.SystemGuid, ref fpsScenarioHeader, '\u0001');
+                    dbQueryObj.GetV8RowHeader(options.SystemGuid, ref fpsAdapterScenarioHeader, '\u0001');
 
                     // Build the report table for V8 FPS
                     DataTable dataFPSReport = this.BuildFPSTable();
