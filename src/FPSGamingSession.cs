@@ -216,7 +216,7 @@ namespace FPSAnalyzerTask
                         TotalDuration = group.Sum(row => row.SessionDurationSec),
                         Rows = group.ToList()
                     })
-                    .SelectMany(group => group.TotalDuration > 120 ? group.Rows : Enumerable.Empty<FPSSessionRow>())
+                    .SelectMany(group => group.TotalDuration > (int)Constants.MinDurationSessionThresholdSec ? group.Rows : Enumerable.Empty<FPSSessionRow>())
                     .ToList();
 
                     if (_fpsSessionFilteredList.Count == 0)
@@ -237,7 +237,7 @@ namespace FPSAnalyzerTask
 
                         // Create a row in the report data table
                         DataRow dr = dataFPSReport.NewRow();
-                        dr[0] = dataRow.Ts.ToString("yyyy-MM-dd HH:mm:ss");   // ts
+                        dr[0] = dataRow.Ts.ToString(FPSAnalyzerTask.DATETIME_FORMAT_ATL);   // ts
                         dr[1] = dataRow.SessionDurationSec;      // SESSION_DURATION_SEC
                         dr[2] = dataRow.PID;                    // PID
                         dr[3] = dataRow.ProcName;               // PROCESS_NAME
@@ -306,7 +306,7 @@ namespace FPSAnalyzerTask
                         dataFPSReport.Rows.Add(dr);
 
                         DataRow drAdapter = dataFPSAdapterReport.NewRow();
-                        drAdapter[0] = dataRow.Ts.ToString("yyyy-MM-dd HH:mm:ss");   // ts
+                        drAdapter[0] = dataRow.Ts.ToString(FPSAnalyzerTask.DATETIME_FORMAT_ATL);   // ts
                         drAdapter[1] = dataRow.SessionId;
                         drAdapter[2] = dataRow.AdapterId;
                         drAdapter[3] = dataRow.AdapterName;
@@ -317,9 +317,9 @@ namespace FPSAnalyzerTask
                         dataFPSAdapterReport.Rows.Add(drAdapter);
 
                         // adding limit to 5000 rows
-                        if (dataFPSReport.Rows.Count >= 5000)
+                        if (dataFPSReport.Rows.Count >= (int)Constants.MaxRows)
                         {
-                            options.Logger.Log(SvcLogger.LogLevel.WARN, string.Format("{0} Max Row {1} threshold reached...", "FPSAnalyzerTask", 5000));
+                            options.Logger.Log(SvcLogger.LogLevel.WARN, string.Format("{0} Max Row {1} threshold reached...", "FPSAnalyzerTask", (int)Constants.MaxRows));
                             break;
                         }
                     }
@@ -339,7 +339,7 @@ namespace FPSAnalyzerTask
                     LogQueryResultsConfig queryConfig = new LogQueryResultsConfig();
                     queryConfig.Prefix = fpsScenarioHeader;
                     queryConfig.DirectoryPath = options.CollectorDataLocation;
-                    queryConfig.FilenamePrefix = "V8_3_FPS";
+                    queryConfig.FilenamePrefix = FPSAnalyzerTask.FpsAtlFilePrefix;
 
                     dbQueryObj.logDataTableResults(queryConfig, dataFPSReport);
 
@@ -347,7 +347,7 @@ namespace FPSAnalyzerTask
                     LogQueryResultsConfig queryConfigAdapterInfo = new LogQueryResultsConfig();
                     queryConfigAdapterInfo.Prefix = fpsAdapterScenarioHeader;
                     queryConfigAdapterInfo.DirectoryPath = options.CollectorDataLocation;
-                    queryConfigAdapterInfo.FilenamePrefix = "V8_1_FPS_ADAPTER_INFO";
+                    queryConfigAdapterInfo.FilenamePrefix = FPSAnalyzerTask.FpsAtlAdapterFilePrefix;
 
                     dbQueryObj.logDataTableResults(queryConfigAdapterInfo, dataFPSAdapterReport);
 
