@@ -29,15 +29,15 @@ namespace FPSAnalyzerTask
                     return;
                 }
                 Options fpsReportOptions = new Options();
-                FPSPowerStatsPercentile fpsPowerStatsBins = new FPSPowerStatsPercentile();
+                FPSPowerStatsPercentile fpsPowerStatsPercentile = new FPSPowerStatsPercentile();
                 fpsReportOptions.dbfilepath = options.RalmetecDatabaseFilename;
                 fpsReportOptions.CollectorDataLocation = options.CollectorDataLocation;
                 fpsReportOptions.SystemGuid = options.SystemGuid;
                 fpsReportOptions.Logger = options.Logger;
                 fpsReportOptions.Intervals = fpsGamingSession.intervalData;
-                fpsReportOptions.Metrics = fpsPowerStatsBins.percentileMetrics.ToArray();
-                fpsReportOptions.Bins = fpsPowerStatsBins.Percentile_Bins;
-                fpsPowerStatsBins.Analyze(fpsReportOptions, this);
+                fpsReportOptions.Metrics = fpsPowerStatsPercentile.percentileMetrics.ToArray();
+                fpsReportOptions.Bins = fpsPowerStatsPercentile.Percentile_Bins;
+                fpsPowerStatsPercentile.Analyze(fpsReportOptions, this);
                 
             }
             catch (Exception ex)

@@ -105,8 +105,8 @@ namespace FPSAnalyzerTask
                         // AC/DC event data
                         else if (row["IL_NAME"].ToString().Equals("AC_DC"))
                         {
-                            int FPSMode = (row["FPS_MODE"] != DBNull.Value) ? Convert.ToInt32(row["FPS_MODE"]) : -1;
-                            if ((fpsCurRow.CurGameSessionStarted == (int)FPSSessionsEnum.FPSSessionStarted) && fpsCurRow.IsBatteryStateChanged(FPSMode))
+                            int batteryState = (row["FPS_MODE"] != DBNull.Value) ? Convert.ToInt32(row["FPS_MODE"]) : -1;
+                            if ((fpsCurRow.CurGameSessionStarted == (int)FPSSessionsEnum.FPSSessionStarted) && fpsCurRow.IsBatteryStateChanged(batteryState))
                             {
                                 // Battery state is changed, so split the session
                                 if (timeStamp <= fpsCurRow.CurGameSessionEndTs)
@@ -124,7 +124,7 @@ namespace FPSAnalyzerTask
                             }
 
                             // Update the battery state
-                            fpsCurRow.UpdateBatteryData(FPSMode);
+                            fpsCurRow.UpdateBatteryData(batteryState);
                         }
 
                         // Display change events

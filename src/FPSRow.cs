@@ -121,10 +121,10 @@ namespace FPSAnalyzerTask
 
             if (newRow != null)
             {
-                uint numPresents = (uint)(newRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(newRow["FPS_MODE"]) : 0); 
-                uint durationSecs = (uint)(newRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(newRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
+                uint refreshRateNumerator = (uint)(newRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(newRow["FPS_MODE"]) : 0); 
+                uint refreshRateDenominator = (uint)(newRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(newRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
                 string displayGDIName = newRow["DISPLAY_NAME"] != System.DBNull.Value ? newRow["DISPLAY_NAME"].ToString() : "UNKNOWN";
-                double refleshRate = (numPresents > 0 && durationSecs > 0) ? Math.Round((double)numPresents / durationSecs, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
+                double refreshRate = (refreshRateNumerator > 0 && refreshRateDenominator > 0) ? Math.Round((double)refreshRateNumerator / refreshRateDenominator, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
 
                 Int64 resolutionWidth = newRow["PRESENTS_AVG"] != System.DBNull.Value ? Convert.ToInt32(newRow["PRESENTS_AVG"]) : -1;
                 Int64 resolutionHeight = newRow["PRESENTS_MIN"] != System.DBNull.Value ? Convert.ToInt32(newRow["PRESENTS_MIN"]) : -1;
@@ -134,7 +134,7 @@ namespace FPSAnalyzerTask
                     int rowIndex = CurDisplayRowList.FindIndex(0, o => o.DisplayGDIName == displayGDIName);
                     if (rowIndex != -1)
                     {
-                        if (CurDisplayRowList[rowIndex].RefreshRate != refleshRate)
+                        if (CurDisplayRowList[rowIndex].RefreshRate != refreshRate)
                         {
                             isDisplayChanged = true;
                         }
@@ -161,10 +161,10 @@ namespace FPSAnalyzerTask
         {
             if (dataRow != null)
             {
-                uint numPresents = (uint)(dataRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["FPS_MODE"]) : 0);
-                uint durationSecs = (uint)(dataRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
+                uint refreshRateNumerator = (uint)(dataRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["FPS_MODE"]) : 0);
+                uint refreshRateDenominator = (uint)(dataRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
                 string displayGDIName = dataRow["DISPLAY_NAME"] != System.DBNull.Value ? dataRow["DISPLAY_NAME"].ToString() : "UNKNOWN";
-                double refleshRate = (numPresents > 0 && durationSecs > 0) ? Math.Round((double)numPresents / durationSecs, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
+                double refreshRate = (refreshRateNumerator > 0 && refreshRateDenominator > 0) ? Math.Round((double)refreshRateNumerator / refreshRateDenominator, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
 
                 Int64 resolutionWidth = dataRow["PRESENTS_AVG"] != System.DBNull.Value ? Convert.ToInt32(dataRow["PRESENTS_AVG"]) : -1;
                 Int64 resolutionHeight = dataRow["PRESENTS_MIN"] != System.DBNull.Value ? Convert.ToInt32(dataRow["PRESENTS_MIN"]) : -1;
@@ -182,7 +182,7 @@ namespace FPSAnalyzerTask
                     // update one row
                     FPSDisplayRow onerow = new FPSDisplayRow();
                     onerow.DisplayGDIName = displayGDIName;
-                    onerow.RefreshRate = refleshRate;
+                    onerow.RefreshRate = refreshRate;
                     onerow.ResolutionWidth = resolutionWidth;
                     onerow.ResolutionHeight = resolutionHeight;
                     onerow.AdapterId = adapterId;
@@ -199,7 +199,7 @@ namespace FPSAnalyzerTask
                     int rowIndex = CurDisplayRowList.FindIndex(0, o => o.DisplayGDIName == displayGDIName);
                     if (rowIndex != -1)
                     {
-                        CurDisplayRowList[rowIndex].RefreshRate = refleshRate;
+                        CurDisplayRowList[rowIndex].RefreshRate = refreshRate;
                         CurDisplayRowList[rowIndex].ResolutionWidth = resolutionWidth;
                         CurDisplayRowList[rowIndex].ResolutionHeight = resolutionHeight;
                         CurDisplayRowList[rowIndex].AdapterId = adapterId;
@@ -214,7 +214,7 @@ namespace FPSAnalyzerTask
                         // update one additional row
                         FPSDisplayRow onerow = new FPSDisplayRow();
                         onerow.DisplayGDIName = displayGDIName;
-                        onerow.RefreshRate = refleshRate;
+                        onerow.RefreshRate = refreshRate;
                         onerow.ResolutionWidth = resolutionWidth;
                         onerow.ResolutionHeight = resolutionHeight;
                         onerow.AdapterId = adapterId;
