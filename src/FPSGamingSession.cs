@@ -361,7 +361,7 @@ namespace FPSAnalyzerTask
 
         private static string GenerateFPSTimeSeriesDataSqliteQuery()
         {
-            string query = string.Format(@"SELECT
+            return string.Format(@"SELECT
                 B.MEASUREMENT_TIME as ts,
                 'FPS' as IL_NAME,
                 CAST(max(case when B.INPUT_DESCRIPTION = 'OS:GFX:TRACE:FPS_SWITCH::PID' then B.PRIVATE_DATA else -1 end) AS TEXT) as PID,
@@ -681,8 +681,6 @@ namespace FPSAnalyzerTask
 				--order by s.measurement_time
 -- order by all the time series rows in asc order
 ORDER BY MEASUREMENT_TIME ASC", CommonHelper.SqlQueryTimestampFormatMs);
-
-            return query; ;
         }
 
         private DataTable BuildFPSTable()

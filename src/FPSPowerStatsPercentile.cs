@@ -33,7 +33,6 @@ namespace FPSAnalyzerTask
         public void Analyze(Options options, FPSAnalyzerTask task)
         {
             DBQueryEngine hwdbengine = null;
-            Intel.SUR.Common.AnalyzerHelper helper = Intel.SUR.Common.AnalyzerHelper.Instance;
             try
             {
                 hwdbengine = new DBQueryEngine();

@@ -2,10 +2,8 @@ namespace FPSAnalyzerTask
 {
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics.Eventing.Reader;
     using Intel.SUR.Common;
     using System.Data;
-    using System.Runtime.ConstrainedExecution;
 
     public class FPSRow
     {
@@ -121,8 +119,8 @@ namespace FPSAnalyzerTask
 
             if (newRow != null)
             {
-                uint refreshRateNumerator = (uint)(newRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(newRow["FPS_MODE"]) : 0); 
-                uint refreshRateDenominator = (uint)(newRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(newRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
+                uint refreshRateNumerator = newRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(newRow["FPS_MODE"]) : 0; 
+                uint refreshRateDenominator = newRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(newRow["SESSION_DURATION_SEC"]) : 1; // avoid divided-by-zero
                 string displayGDIName = newRow["DISPLAY_NAME"] != System.DBNull.Value ? newRow["DISPLAY_NAME"].ToString() : "UNKNOWN";
                 double refreshRate = (refreshRateNumerator > 0 && refreshRateDenominator > 0) ? Math.Round((double)refreshRateNumerator / refreshRateDenominator, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
 
@@ -161,8 +159,8 @@ namespace FPSAnalyzerTask
         {
             if (dataRow != null)
             {
-                uint refreshRateNumerator = (uint)(dataRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["FPS_MODE"]) : 0);
-                uint refreshRateDenominator = (uint)(dataRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["SESSION_DURATION_SEC"]) : 1); // avoid divided-by-zero
+                uint refreshRateNumerator = dataRow["FPS_MODE"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["FPS_MODE"]) : 0;
+                uint refreshRateDenominator = dataRow["SESSION_DURATION_SEC"] != System.DBNull.Value ? Convert.ToUInt32(dataRow["SESSION_DURATION_SEC"]) : 1; // avoid divided-by-zero
                 string displayGDIName = dataRow["DISPLAY_NAME"] != System.DBNull.Value ? dataRow["DISPLAY_NAME"].ToString() : "UNKNOWN";
                 double refreshRate = (refreshRateNumerator > 0 && refreshRateDenominator > 0) ? Math.Round((double)refreshRateNumerator / refreshRateDenominator, (int)Constants.NumDigitsRoundAfterDecimal) : 0;
 
@@ -355,12 +353,12 @@ namespace FPSAnalyzerTask
                     int rowIndex = fpsRow.CurDisplayRowList.FindIndex(0, o => o.DisplayGDIName == this.FrgndDisplayName);
                     if (rowIndex != -1)
                     {
-                        this.DisplayGDIName = fpsRow.CurDisplayRowList[rowIndex].DisplayGDIName != null ? fpsRow.CurDisplayRowList[rowIndex].DisplayGDIName.ToString() : "UNKNOWN";
+                        this.DisplayGDIName = fpsRow.CurDisplayRowList[rowIndex].DisplayGDIName != null ? fpsRow.CurDisplayRowList[rowIndex].DisplayGDIName : "UNKNOWN";
                         this.RefreshRate = fpsRow.CurDisplayRowList[rowIndex].RefreshRate > 0 ? fpsRow.CurDisplayRowList[rowIndex].RefreshRate : 0;
                         this.ResolutionWidth = fpsRow.CurDisplayRowList[rowIndex].ResolutionWidth > 0 ? fpsRow.CurDisplayRowList[rowIndex].ResolutionWidth : 0;
                         this.ResolutionHeight = fpsRow.CurDisplayRowList[rowIndex].ResolutionHeight > 0 ? fpsRow.CurDisplayRowList[rowIndex].ResolutionHeight : 0;
                         this.AdapterId = fpsRow.CurDisplayRowList[rowIndex].AdapterId > 0 ? fpsRow.CurDisplayRowList[rowIndex].AdapterId : -1;
-                        this.AdapterName = fpsRow.CurDisplayRowList[rowIndex].AdapterName != null ? fpsRow.CurDisplayRowList[rowIndex].AdapterName.ToString() : "UNKNOWN";
+                        this.AdapterName = fpsRow.CurDisplayRowList[rowIndex].AdapterName != null ? fpsRow.CurDisplayRowList[rowIndex].AdapterName : "UNKNOWN";
                         this.AdapterBus = fpsRow.CurDisplayRowList[rowIndex].AdapterBus > -1 ? fpsRow.CurDisplayRowList[rowIndex].AdapterBus : -1;
                         this.AdapterDevice = fpsRow.CurDisplayRowList[rowIndex].AdapterDevice > -1 ? fpsRow.CurDisplayRowList[rowIndex].AdapterDevice : -1;
                         this.AdapterFunction = fpsRow.CurDisplayRowList[rowIndex].AdapterFunction > -1 ? fpsRow.CurDisplayRowList[rowIndex].AdapterFunction : -1;
